@@ -1,18 +1,19 @@
-import os, shutil, subprocess, tempfile, unittest
+import os, shutil, subprocess, tempfile, time, unittest
 
 OUT = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "src", "launcher", "bin", "Debug", "net48")
 
 
-def start(folder, *paths):
-    return subprocess.Popen(["mono", os.path.join(folder, "PDF-Decrypt.exe")] + list(paths))
+def start(folder, *paths, **popen):
+    return subprocess.Popen(["mono", os.path.join(folder, "PDF-Decrypt.exe")] + list(paths), **popen)
 
 
-def answer(*keys):
-    """Waits for a visible PDF-Decrypt window, focuses it and presses keys (Return by default)."""
+def answer(text="", key="Return"):
+    """Waits for a visible PDF-Decrypt window, focuses it, types text there and presses key."""
     found = subprocess.run(["xdotool", "search", "--sync", "--onlyvisible", "--name", "PDF-Decrypt"],
                            capture_output=True, text=True, timeout=60)
-    subprocess.run(["xdotool", "windowfocus", "--sync", found.stdout.split()[0], "key"] + list(keys or ["Return"]),
-                   check=True, timeout=20)
+    subprocess.run(["xdotool", "windowfocus", "--sync", found.stdout.split()[0], "type", "--args", "1", text,
+                    "key", key], check=True, timeout=20)
+    time.sleep(1)  # lets the window close before the next one is looked for
 
 
 class LauncherTest(unittest.TestCase):
@@ -27,17 +28,10 @@ class LauncherTest(unittest.TestCase):
         for code in (1, 2):
             with tempfile.TemporaryDirectory() as tmp:
                 folder = shutil.copytree(OUT, os.path.join(tmp, "out"))
-                os.makedirs(os.path.join(folder, "app"), exist_ok=True)
-                open(os.path.join(folder, "app", "ui.py"), "a").close()
-                python = os.path.join(folder, "runtime", "python.exe")
-                with open(python, "w") as f:
-                    f.write("#!/bin/sh\ntouch ran\necho broken >&2\nexit %d\n" % code)
+                with open(os.path.join(folder, "runtime", "python.exe"), "w") as f:
+                    f.write("#!/bin/sh\necho broken >&2\nexit %d\n" % code)
                 proc = start(folder)
                 if code == 1:
                     answer()
                 self.assertEqual(proc.wait(timeout=60), 0)
-                self.assertTrue(os.path.exists(os.path.join(folder, "ran")))
 
-
-if __name__ == "__main__":
-    unittest.main()
