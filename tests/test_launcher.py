@@ -34,4 +34,3 @@ class LauncherTest(unittest.TestCase):
                 if code == 1:
                     answer()
                 self.assertEqual(proc.wait(timeout=60), 0)
-
